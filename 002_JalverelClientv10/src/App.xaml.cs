@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using static System.Windows.Forms.Screen;
+using System.Windows.Forms;
+using Screen = System.Windows.Forms.Screen;
+using Application = System.Windows.Application;
+
+namespace Jalverel.Client_v1._0
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+        static List<Screen> screen = new List<Screen>(AllScreens);
+
+        static int monitor = 0;
+        public static void launchAnimation(int oldOrientation, int newOrientation, int Monitor)
+        {
+            // Monitor is 1-based. Zero or a number past the screen count gives an index that the
+            // range check below rejects.
+            monitor = Monitor - 1;
+
+            // Device pixels over WPF units gives the primary screen's scale. For example, 1920 px
+            // / 1280 = 1.5 at 150%.
+            double ratio = Screen.PrimaryScreen.WorkingArea.Width / SystemParameters.PrimaryScreenWidth;
+            double ratio2 = Screen.PrimaryScreen.WorkingArea.Height / SystemParameters.PrimaryScreenHeight;
+
+            // Taking the larger ratio keeps a side shortened by the taskbar from lowering the
+            // scale.
+            double ratio3 = Math.Max(ratio, ratio2);
+
+            Console.WriteLine(ratio3.ToString() + " ratio-----------");
+
+            RotationAnimationController m_win = new RotationAnimationController(monitor, oldOrientation, newOrientation);
+            for (int i = 0; i < screen.Count; i++)
+            {
+                if (screen[i].Primary)
+                {
+                    Current.MainWindow = m_win;
+                }
+            }
+
+            if (monitor >= 0 && monitor < screen.Count)
+            {
+                // Screen bounds are in device pixels, and dividing by the scale turns them into
+                // WPF units.
+                m_win.Left = screen[monitor].WorkingArea.Left / ratio3;
+                m_win.Top = screen[monitor].WorkingArea.Top / ratio3;
+                m_win.Width = screen[monitor].WorkingArea.Width / ratio3;
+                m_win.Height = screen[monitor].WorkingArea.Height / ratio3;
+                m_win.Show();
+                m_win.WindowState = WindowState.Maximized;
+            }
+            else
+            {
+                Console.WriteLine("Error creating animation window");
+            }
+
+
+            // The animation window is the main window, so closing it ends the app.
+            Application.Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
+
+        }
+    }
+}
