@@ -1,6 +1,5 @@
 using Jalverel.Client_v1._0.Data_Structures;
 using Jalverel.Client_v1._0.DisplayIdentification;
-using HandyControl.Data;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -14,7 +13,6 @@ using Windows.Devices.Enumeration;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Timers;
 using System.Windows.Input;
-using GenericDeviceLibrary;
 using System.ComponentModel;
 using System.Windows.Interop;
 using System.Diagnostics.Eventing.Reader;
@@ -25,7 +23,6 @@ using MenuItem = System.Windows.Controls.MenuItem;
 using System.Windows.Forms;
 using Velopack;
 using WindowState = System.Windows.WindowState;
-using TypeLibrary.HotKeys;
 
 
 namespace Jalverel.Client_v1._0
@@ -512,10 +509,11 @@ namespace Jalverel.Client_v1._0
             //Choose last character, extract monitor index
             if (LBActiveDisplaysMain.SelectedItem != null)
             {
-                // The monitor index is the last character of the selected item's text. For example
-                // "\\.\DISPLAY2" gives "2". Only "1" to "3" are handled; any other ending changes
-                // no border.
-                string monitorIndex = LBActiveDisplaysMain.SelectedItem.ToString().Substring(LBActiveDisplaysMain.SelectedItem.ToString().Length-1);
+                // The monitor index is the last character of the selected binding's monitor. For
+                // example "\\.\DISPLAY2" gives "2". Only "1" to "3" are handled; any other ending
+                // changes no border.
+                string monitor = ((activeDevices)LBActiveDisplaysMain.SelectedItem).monitor;
+                string monitorIndex = monitor.Substring(monitor.Length-1);
                 if(monitorIndex == "1")
                 {
                     this.btnMonitor1.BorderThickness = new Thickness(3,3,3,3);
@@ -1412,7 +1410,9 @@ namespace Jalverel.Client_v1._0
                     if (connectedDevices[i].serialNumber != "0")
                     {
                         string monitor = getMonitorFromSerial.matchSerialToDisplay(connectedDevices[i].serialNumber);
-                        if (connectedDevices[i].displayNumber != monitor)
+                        // A null result keeps the display, as at startup: a display that was not
+                        // found does not erase the binding.
+                        if (connectedDevices[i].displayNumber != monitor && monitor != null)
                         {
                             connectedDevices[i].displayNumber = monitor;
                         }

@@ -17,11 +17,11 @@ namespace Jalverel.Client_v1._0
         static List<Screen> screen = new List<Screen>(AllScreens);
 
         static int monitor = 0;
-        public static void launchAnimation(int oldOrientation, int newOrientation, int Monitor)
+        public static void launchAnimation(int oldOrientation, int newOrientation, string displayName)
         {
-            // Monitor is 1-based. Zero or a number past the screen count gives an index that the
-            // range check below rejects.
-            monitor = Monitor - 1;
+            // The screen whose DeviceName is displayName, such as \\.\DISPLAY2. A name that no
+            // screen has gives -1, which the range check below rejects.
+            monitor = screen.FindIndex(s => s.DeviceName == displayName);
 
             // Device pixels over WPF units gives the primary screen's scale. For example, 1920 px
             // / 1280 = 1.5 at 150%.
@@ -34,17 +34,19 @@ namespace Jalverel.Client_v1._0
 
             Console.WriteLine(ratio3.ToString() + " ratio-----------");
 
-            RotationAnimationController m_win = new RotationAnimationController(monitor, oldOrientation, newOrientation);
-            for (int i = 0; i < screen.Count; i++)
-            {
-                if (screen[i].Primary)
-                {
-                    Current.MainWindow = m_win;
-                }
-            }
-
             if (monitor >= 0 && monitor < screen.Count)
             {
+                // The window indexes the screens as it is made, so it is made only for a screen
+                // that exists.
+                RotationAnimationController m_win = new RotationAnimationController(monitor, oldOrientation, newOrientation);
+                for (int i = 0; i < screen.Count; i++)
+                {
+                    if (screen[i].Primary)
+                    {
+                        Current.MainWindow = m_win;
+                    }
+                }
+
                 // Screen bounds are in device pixels, and dividing by the scale turns them into
                 // WPF units.
                 m_win.Left = screen[monitor].WorkingArea.Left / ratio3;

@@ -27,7 +27,8 @@ namespace Jalverel.Client_v1._0
     {
 
         
-        private uint displayNumber { get; set; }
+        public string displayNumber { get; set; }
+        public string serialNumber { get; set; }
         private GattCharacteristic selectedCharacteristicOrientation;
         private GattCharacteristic selectedCharacteristicBattery;
         private GattDeviceService gattService;
@@ -58,7 +59,7 @@ namespace Jalverel.Client_v1._0
         readonly int E_ACCESSDENIED = unchecked((int)0x80070005);
         readonly int E_DEVICE_NOT_AVAILABLE = unchecked((int)0x800710df);
 
-        public DeviceManager(uint DisplayNumber, DeviceInformation deviceInfo)
+        public DeviceManager(string DisplayNumber, DeviceInformation deviceInfo)
         {
             displayNumber = DisplayNumber;
             deviceID = deviceInfo.Id;
@@ -72,10 +73,11 @@ namespace Jalverel.Client_v1._0
             
         }
 
-        public DeviceManager(uint DisplayNumber, string deviceId)
+        public DeviceManager(string DisplayNumber, string deviceId, string SerialNumber)
         {
             displayNumber = DisplayNumber;
             deviceID = deviceId;
+            serialNumber = SerialNumber;
             initialConnection = true;
             setTimer();
             SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
@@ -703,6 +705,32 @@ namespace Jalverel.Client_v1._0
             initialConnection = false;
         }
 
+        // Each Remove takes off the handler that its Add attached, and does nothing once the
+        // characteristic or device has been cleared.
+        private void RemoveValueChangedHandlerOrientation()
+        {
+            if (selectedCharacteristicOrientation != null)
+            {
+                selectedCharacteristicOrientation.ValueChanged -= Characteristic_ValueChangedOrientation;
+            }
+        }
+
+        private void RemoveValueChangedHandlerBattery()
+        {
+            if (selectedCharacteristicBattery != null)
+            {
+                selectedCharacteristicBattery.ValueChanged -= Characteristic_ValueChangedBattery;
+            }
+        }
+
+        public void RemoveValueChangedHandlerConnection()
+        {
+            if (bluetoothLeDevice != null)
+            {
+                bluetoothLeDevice.ConnectionStatusChanged -= Connection_ValueChanged;
+            }
+        }
+
         public void AddValueChangedHandlerConnection()
         {
             System.Console.WriteLine("Connection event handler added");
@@ -735,7 +763,7 @@ namespace Jalverel.Client_v1._0
                     // integer here, so "null" from a failed read would throw.
                     if (settings.getAnimationType() != 0 && runAnimation)
                     {
-                        App.launchAnimation(int.Parse(oldValue), int.Parse(degrees), (int)displayNumber);
+                        App.launchAnimation(int.Parse(oldValue), int.Parse(degrees), displayNumber);
                     }
 
                 });
@@ -750,7 +778,7 @@ namespace Jalverel.Client_v1._0
                 {
                     if (settings.getAnimationType() != 0 && runAnimation)
                     {
-                        App.launchAnimation(int.Parse(oldValue), int.Parse(degrees), (int)displayNumber);
+                        App.launchAnimation(int.Parse(oldValue), int.Parse(degrees), displayNumber);
                     }
 
                 });
@@ -766,7 +794,7 @@ namespace Jalverel.Client_v1._0
                 {
                     if (settings.getAnimationType() != 0 && runAnimation)
                     {
-                        App.launchAnimation(int.Parse(oldValue), int.Parse(degrees), (int)displayNumber);
+                        App.launchAnimation(int.Parse(oldValue), int.Parse(degrees), displayNumber);
                     }
 
                 });
@@ -781,7 +809,7 @@ namespace Jalverel.Client_v1._0
                 {
                     if (settings.getAnimationType() != 0 && runAnimation)
                     {
-                        App.launchAnimation(int.Parse(oldValue), int.Parse(degrees), (int)displayNumber);
+                        App.launchAnimation(int.Parse(oldValue), int.Parse(degrees), displayNumber);
                     }
 
                 });
@@ -792,8 +820,10 @@ namespace Jalverel.Client_v1._0
             }
 
             MainWindow.setActiveDevicesListMonitorPosition(degrees, displayNumber);
-            // displayNumber is 1-based; a value of 0 would index -1 and throw.
-            MainWindow.orientationChanged[(int)displayNumber - 1] = true;
+            // The display name ends in its 1-based number, so DISPLAY1 sets index 0, as
+            // syncMonitorAnimations reads it; a name past DISPLAY3 would index past the array and
+            // throw.
+            MainWindow.orientationChanged[int.Parse(displayNumber.Substring(@"\\.\DISPLAY".Length)) - 1] = true;
             // The flag is polled and reset by outside code through getMonitorStateChanged and
             // setMonitorStateChanged.
             monitorStateChanged = true;
@@ -829,7 +859,7 @@ namespace Jalverel.Client_v1._0
             monitorStateChanged = state;
         }
         
-        public uint getDisplayNumber()
+        public string getDisplayNumber()
         {
             return displayNumber;
         }

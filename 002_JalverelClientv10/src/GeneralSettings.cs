@@ -19,6 +19,7 @@ namespace Jalverel.Client_v1._0
         private bool notifications = true;
         private int animationType;
         private bool minimizeToSystemTray;
+        private bool autoCheckUpdates;
         #endregion
 
         #region Constructor
@@ -42,11 +43,13 @@ namespace Jalverel.Client_v1._0
                 int animationTypeBackup = this.animationType;
                 bool notificationsBackup = this.notifications;
                 bool minimizeToSystemTray = this.minimizeToSystemTray;
+                bool autoCheckUpdatesBackup = this.autoCheckUpdates;
 
                 serializer("\\StartWithWindows.dat", ref startWithWindowsBackup);
                 serializer("\\AnimationType.dat", ref animationTypeBackup);
                 serializer("\\Notifications.dat", ref notificationsBackup);
                 serializer("\\MinimizeToTray.dat", ref minimizeToSystemTray);
+                serializer("\\AutoCheckUpdates.dat", ref autoCheckUpdatesBackup);
             }
             catch (Exception) { }
         }
@@ -63,6 +66,7 @@ namespace Jalverel.Client_v1._0
                 animationType = deSerializer<int>("\\AnimationType.dat");
                 notifications = deSerializer<bool>("\\Notifications.dat");
                 minimizeToSystemTray = deSerializer<bool>("\\MinimizeToTray.dat");
+                autoCheckUpdates = deSerializer<bool>("\\AutoCheckUpdates.dat");
             }
             catch (Exception) { }
             
@@ -135,6 +139,11 @@ namespace Jalverel.Client_v1._0
         {
             return this.minimizeToSystemTray;
         }
+
+        public bool getAutoCheckUpdates()
+        {
+            return this.autoCheckUpdates;
+        }
         #endregion
 
         #region Mutator Functions
@@ -153,6 +162,11 @@ namespace Jalverel.Client_v1._0
         public void setMinimizeToTray(bool MinimizeToTray)
         {
             this.minimizeToSystemTray = MinimizeToTray;
+        }
+
+        public void setAutoCheckUpdates(bool AutoCheckUpdates)
+        {
+            this.autoCheckUpdates = AutoCheckUpdates;
         }
 
         #endregion

@@ -13,12 +13,13 @@ namespace Jalverel.Client_v1._0 {
         public string deviceId { get; set; }
         public bool connected { get; set; }
         public int monitorPosition { get; set; }
-        public uint monitor { get; set; }
+        public string monitor { get; set; }
         public int batteryLevel { get; set; }
+        public string serialNumber { get; set; }
         #endregion
 
         #region Constructor
-        public activeDevices(string DeviceName, string Device, int MonitorPostion, uint Monitor, int BatteryLevel, bool Connected) 
+        public activeDevices(string DeviceName, string Device, int MonitorPostion, string Monitor, int BatteryLevel, bool Connected, string SerialNumber) 
         {
             deviceName = DeviceName;
             deviceId = Device;
@@ -26,6 +27,7 @@ namespace Jalverel.Client_v1._0 {
             monitor = Monitor;
             batteryLevel = BatteryLevel;
             connected = Connected;
+            serialNumber = SerialNumber;
         }
         #endregion
 

@@ -1,8 +1,5 @@
-using Jalverel.Client.Model;
 using System;
 using System.Collections.Generic;
-using static Jalverel.Client.Controllers.DeviceController;
-using Jalverel.Client.Controllers;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
 using Windows.Devices.Enumeration;
@@ -52,7 +49,7 @@ namespace Jalverel.Client_v1._0
         /// As async void, this cannot be awaited, and its exceptions do not reach the caller. It
         /// connects one stored device only if that device is currently paired.
         /// </summary>
-        public static async void initialConnect(string Name, string deviceId, uint displayNumber)
+        public static async void initialConnect(string Name, string deviceId, string displayNumber, string serialNumber)
         {
             //find all paired devices
             pairedDevices = await DeviceInformation.FindAllAsync(BluetoothLEDevice.GetDeviceSelectorFromPairingState(true));
@@ -68,6 +65,8 @@ namespace Jalverel.Client_v1._0
                         {
                             //use settings data to find desired device id and connect
                             DeviceManager deviceManager = new DeviceManager(displayNumber, pairedDevices[i]);
+                            // The serial lets checkDeviceBindings find the display again by EDID.
+                            deviceManager.serialNumber = serialNumber;
 
                             await deviceManager.Connect(deviceId);
 
