@@ -94,7 +94,12 @@ namespace Jalverel.Client_v1._0
 
         public async Task<bool> ClearBluetoothLEDeviceAsync()
         {
-            var connectionStatus = await selectedCharacteristicOrientation.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.None);
+            // A device whose connect failed has no characteristic to unsubscribe, and
+            // initialConnect and the reconnection timer clear such a device again.
+            if (selectedCharacteristicOrientation != null)
+            {
+                var connectionStatus = await selectedCharacteristicOrientation.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.None);
+            }
 
             // Waits until the connection handler reports a disconnect by setting connected to
             // false; nothing else ends this loop, so it runs until that happens.
