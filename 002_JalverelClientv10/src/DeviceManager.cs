@@ -101,8 +101,8 @@ namespace Jalverel.Client_v1._0
                 var connectionStatus = await selectedCharacteristicOrientation.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.None);
             }
 
-            // Waits until the connection handler reports a disconnect by setting connected to
-            // false; nothing else ends this loop, so it runs until that happens.
+            // Waits until connected is false: the connection handler sets it when it reports a
+            // disconnect, and RemoveValueChangedHandlerConnection when it takes that handler off.
             while (connected != false)
             {
                 await Task.Delay(100);
@@ -728,12 +728,15 @@ namespace Jalverel.Client_v1._0
             }
         }
 
+        // With the connection handler off nothing reports the link any more, so the device
+        // counts as disconnected from here on and ClearBluetoothLEDeviceAsync's wait can end.
         public void RemoveValueChangedHandlerConnection()
         {
             if (bluetoothLeDevice != null)
             {
                 bluetoothLeDevice.ConnectionStatusChanged -= Connection_ValueChanged;
             }
+            connected = false;
         }
 
         public void AddValueChangedHandlerConnection()
