@@ -1015,15 +1015,16 @@ namespace Jalverel.Client_v1._0
         }
 
         /// <summary>
-        /// The tray icon is disposed before closing, so it does not remain in the notification area
-        /// after the window goes away.
+        /// The tray icon is disposed before shutting down, so it does not remain in the notification
+        /// area. Shutdown ends the program even while hidden animation windows remain, and still
+        /// raises Closing, so the settings are saved.
         /// </summary>
         private async void btnExitProgram_Click(object sender, RoutedEventArgs e)
         {
             notifyIcon.Dispose();
             await Task.Delay(100);
 
-            this.Close();
+            Application.Current.Shutdown();
         }
 
         /// <summary>
@@ -1640,7 +1641,7 @@ namespace Jalverel.Client_v1._0
         private void createNotificationIcon()
         {
             ContextMenuStrip notifyContextMenuStrip = new ContextMenuStrip();
-            notifyContextMenuStrip.Items.Add("Exit");
+            notifyContextMenuStrip.Items.Add("Exit", null, (menuSender, menuArgs) => btnExitProgram_Click(null, null));
 
             notifyIcon.BalloonTipText = "Running in background";
             notifyIcon.Icon = System.Drawing.SystemIcons.Application;
