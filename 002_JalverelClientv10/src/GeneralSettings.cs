@@ -12,8 +12,8 @@ namespace Jalverel.Client_v1._0
     {
         #region Variable Declaration
         /// <summary>
-        /// These true defaults hold only until loadSettings runs; a missing or unreadable file then
-        /// loads as default(T), which is false or 0.
+        /// These true defaults hold until a saved file replaces them; a missing or unreadable file
+        /// keeps them, so a first run starts with them on.
         /// </summary>
         private bool startWithWindows = true;
         private bool notifications = true;
@@ -55,18 +55,18 @@ namespace Jalverel.Client_v1._0
         }
 
         /// <summary>
-        /// Each read falls back to default(T) on its own, so one bad file does not affect the
-        /// others.
+        /// Each read falls back to the value held so far on its own, so one bad file does not
+        /// affect the others.
         /// </summary>
         public void loadSettings() 
         {
             try 
             {
-                startWithWindows = deSerializer<bool>("\\StartWithWindows.dat");
-                animationType = deSerializer<int>("\\AnimationType.dat");
-                notifications = deSerializer<bool>("\\Notifications.dat");
-                minimizeToSystemTray = deSerializer<bool>("\\MinimizeToTray.dat");
-                autoCheckUpdates = deSerializer<bool>("\\AutoCheckUpdates.dat");
+                startWithWindows = deSerializer("\\StartWithWindows.dat", startWithWindows);
+                animationType = deSerializer("\\AnimationType.dat", animationType);
+                notifications = deSerializer("\\Notifications.dat", notifications);
+                minimizeToSystemTray = deSerializer("\\MinimizeToTray.dat", minimizeToSystemTray);
+                autoCheckUpdates = deSerializer("\\AutoCheckUpdates.dat", autoCheckUpdates);
             }
             catch (Exception) { }
             
@@ -90,10 +90,10 @@ namespace Jalverel.Client_v1._0
         }
 
         /// <summary>
-        /// Returns default(T) for any exception, including a missing file, and only logs it to the
+        /// Returns fallback for any exception, including a missing file, and only logs it to the
         /// console.
         /// </summary>
-        private T deSerializer<T>(string fileLocation) 
+        private T deSerializer<T>(string fileLocation, T fallback) 
         {
             string roamingFolderPath = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 
@@ -113,7 +113,7 @@ namespace Jalverel.Client_v1._0
             catch (Exception e) 
             {
                 Console.WriteLine(e);
-                return default(T);
+                return fallback;
             }
             
         }
