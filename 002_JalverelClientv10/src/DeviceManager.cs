@@ -101,13 +101,14 @@ namespace Jalverel.Client_v1._0
                 var connectionStatus = await selectedCharacteristicOrientation.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.None);
             }
 
-            // Waits until connected is false: the connection handler sets it when it reports a
-            // disconnect, and RemoveValueChangedHandlerConnection when it takes that handler off.
+            // While this object holds the device the link stays up, so no disconnect report would
+            // end the wait: taking the connection handler off counts the device as disconnected.
+            RemoveValueChangedHandlerConnection();
             while (connected != false)
             {
                 await Task.Delay(100);
             }
-            // Handlers are removed and the device is disposed only after the link is seen as down,
+            // Handlers are removed and the device is disposed only once it counts as disconnected,
             // so no notification arrives on a half-torn-down object.
             clear_Device();
 
@@ -347,8 +348,8 @@ namespace Jalverel.Client_v1._0
         private async void ReadCharacteristic(GattCharacteristic characteristic)
         {
             GattReadResult result = await characteristic.ReadValueAsync(BluetoothCacheMode.Uncached).AsTask();
-            // The placeholder "null" is stored when the read fails; int.Parse on the battery path
-            // then throws.
+            // The placeholder "null" is logged when the read fails; the last known position and
+            // level are kept then, as both are parsed as numbers later.
             string value = "null";
             if (result.Status == GattCommunicationStatus.Success)
             {
@@ -364,7 +365,10 @@ namespace Jalverel.Client_v1._0
                 System.Console.WriteLine("Orientation Characteristic Found");
                 // Seeding oldValue here means the first notification rotates the screen only if it
                 // differs from the position already reported.
-                oldValue = value;
+                if (result.Status == GattCommunicationStatus.Success)
+                {
+                    oldValue = value;
+                }
                 SubscribeForValueChanges(characteristic);
                 
             }
@@ -373,7 +377,10 @@ namespace Jalverel.Client_v1._0
                 System.Console.WriteLine("Battery Characteristic Found");
                 // The battery value is the decimal text of the first byte, so a byte of 87 gives
                 // powerLevel 87.
-                powerLevel = int.Parse(value);
+                if (result.Status == GattCommunicationStatus.Success)
+                {
+                    powerLevel = int.Parse(value);
+                }
                 batteryLevelUpdate(value);
                 SubscribeForValueChanges(characteristic);
                 
@@ -437,8 +444,8 @@ namespace Jalverel.Client_v1._0
             }
 
             // The connection-status handler is attached only on the first subscription after
-            // construction or setInitialConnect(true). This keeps repeated subscriptions from
-            // adding it more than once.
+            // construction, setInitialConnect(true) or clear_Device, which takes it off. This keeps
+            // repeated subscriptions from adding it more than once.
             if (initialConnection == true)
             {
                 
@@ -455,9 +462,13 @@ namespace Jalverel.Client_v1._0
         // Unsubscribe from value changes.
         public async void disconnect()
         {
-            // Returns only after the device reports a disconnect and has been cleared, so
-            // selectedCharacteristicOrientation is null by the time the next write runs.
+            // Returns once the device has been unsubscribed and cleared, which leaves
+            // selectedCharacteristicOrientation null and nothing more to write.
             await ClearBluetoothLEDeviceAsync();
+            if (selectedCharacteristicOrientation == null)
+            {
+                return;
+            }
 
 
 
@@ -597,16 +608,23 @@ namespace Jalverel.Client_v1._0
             if (e.Mode == PowerModes.Suspend)
             {
                 System.Console.WriteLine("Powermode Suspend Running");
-                // On suspend the subscription is cleared and the method waits for the disconnect
-                // before the device is released. On resume a fresh connection is built from the
-                // stored ID.
+                // On suspend the subscription is cleared and the device is released, even while
+                // the link is still up. On resume a fresh connection is built from the stored ID.
                 await ClearBluetoothLEDeviceAsync();
 
             }
             else if (e.Mode == PowerModes.Resume)
             {
                 System.Console.WriteLine("Powermode Resume Running");
-                await Connect(deviceID);
+                // The service query can throw on resume; as in the timer tick, the timer retries.
+                try
+                {
+                    await Connect(deviceID);
+                }
+                catch
+                {
+                    reconnectionTimer.Start();
+                }
 
             }
             else
@@ -673,6 +691,8 @@ namespace Jalverel.Client_v1._0
             RemoveValueChangedHandlerBattery();
             RemoveValueChangedHandlerOrientation();
             RemoveValueChangedHandlerConnection();
+            // The next connect's first subscription attaches the connection handler again.
+            initialConnection = true;
             selectedCharacteristicOrientation = null;
             selectedCharacteristicBattery = null;
 
@@ -768,7 +788,7 @@ namespace Jalverel.Client_v1._0
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
                     // An animation type of 0 turns animation off. oldValue must still parse as an
-                    // integer here, so "null" from a failed read would throw.
+                    // integer here, which is why a failed read keeps the last position.
                     if (settings.getAnimationType() != 0 && runAnimation)
                     {
                         App.launchAnimation(int.Parse(oldValue), int.Parse(degrees), displayNumber);
