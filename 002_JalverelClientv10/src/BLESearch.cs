@@ -95,11 +95,16 @@ namespace Jalverel.Client_v1._0
                     {
                         deviceInfo.Update(deviceInfoUpdate);
 
-                        // Check whether the updated DeviceInformation now has a name.
-                        if (deviceInfo.Name != string.Empty)
+                        // Check whether the updated DeviceInformation now has the name searched for,
+                        // and take it as DeviceWatcher_Added takes a device found by that name.
+                        if (deviceInfo.Name == this.deviceName)
                         {
-                            // Add it to the end of the list of known devices.
+                            this.deviceInformation = deviceInfo;
+                            this.MOSDeviceFound = true;
+
+                            // Add it to the end of the known and new device lists.
                             this.KnownDevices.Add(new BluetoothLEDeviceDisplay(deviceInfo));
+                            this.newDevices.Add(new BluetoothLEDeviceDisplay(deviceInfo));
 
                             // Remove from the unknown device list.
                             this.UnknownDevices.Remove(deviceInfo);

@@ -20,12 +20,13 @@ namespace Jalverel.Client_v1._0
             File.SetAttributes(roamingFolderPath, FileAttributes.Normal);
             System.IO.Directory.CreateDirectory(roamingFolderPath + @"\JalverelDevices\Devices");
             // FileMode.Create replaces the whole file, so the list passed in must hold every
-            // device to keep.
-            Stream stream = File.Open(roamingFolderPath + @"\JalverelDevices\Devices\activeDevices.dat", FileMode.Create);
-            DataContractSerializer formatter = new DataContractSerializer(typeof(List<activeDevices>));
+            // device to keep. The file is closed even when writing throws.
+            using (Stream stream = File.Open(roamingFolderPath + @"\JalverelDevices\Devices\activeDevices.dat", FileMode.Create))
+            {
+                DataContractSerializer formatter = new DataContractSerializer(typeof(List<activeDevices>));
 
-            formatter.WriteObject(stream, activeDevicesList);
-            stream.Close();
+                formatter.WriteObject(stream, activeDevicesList);
+            }
             
         }
 

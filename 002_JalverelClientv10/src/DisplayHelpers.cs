@@ -3,8 +3,9 @@ using System;
 namespace Jalverel.Client_v1._0
 {
     /// <summary>
-    /// Names come from the short-ID enums only for SIG-format UUIDs. Any other UUID falls back to
-    /// its description or full string.
+    /// Names come from the short-ID enums only for SIG-format UUIDs that the enums hold; TryParse
+    /// takes any number, so IsDefined checks it. Any other UUID falls back to its description or
+    /// full string.
     /// </summary>
     public static class DisplayHelpers
     {
@@ -13,7 +14,7 @@ namespace Jalverel.Client_v1._0
             if (IsSigDefinedUuid(service.Uuid))
             {
                 GattNativeServiceUuid value;
-                if (Enum.TryParse(Utilities.ConvertUuidToShortId(service.Uuid).ToString(), out value))
+                if (Enum.TryParse(Utilities.ConvertUuidToShortId(service.Uuid).ToString(), out value) && Enum.IsDefined(value))
                 {
                     return value.ToString();
                 }
@@ -26,7 +27,7 @@ namespace Jalverel.Client_v1._0
             if (IsSigDefinedUuid(characteristic.Uuid))
             {
                 GattNativeCharacteristicUuid value;
-                if (Enum.TryParse(Utilities.ConvertUuidToShortId(characteristic.Uuid).ToString(), out value))
+                if (Enum.TryParse(Utilities.ConvertUuidToShortId(characteristic.Uuid).ToString(), out value) && Enum.IsDefined(value))
                 {
                     return value.ToString();
                 }
