@@ -199,10 +199,11 @@ namespace Jalverel.Client_v1._0
             this.dispatcherTimer.Start();
 
             // The interval is 15 * 1000 ms = 15 seconds. System.Timers.Timer raises Elapsed on a
-            // thread-pool thread, not on the UI dispatcher.
+            // thread-pool thread, so each tick is handed to the UI dispatcher, the one thread that
+            // uses the device lists.
             this.reconnectionTimer = new System.Timers.Timer(15*1000);
 
-            this.reconnectionTimer.Elapsed += new ElapsedEventHandler(reconnectionTimer_Tick);
+            this.reconnectionTimer.Elapsed += (timerSender, timerArgs) => Dispatcher.InvokeAsync(() => reconnectionTimer_Tick(timerSender, timerArgs));
             this.reconnectionTimer.AutoReset = true;
 
             // Searches active Displays
@@ -420,8 +421,8 @@ namespace Jalverel.Client_v1._0
             DeviceManager display = new DeviceManager(selectedMonitor, newDevicesList[selectedDeviceIndex].Id, serialNumber);
 
             // Only a successful Connect adds the manager to connectedDevices. The binding below is
-            // recorded and saved either way, and the reconnection timer retries bound devices that
-            // are not live.
+            // recorded and saved either way, shown as connected only with a live manager, and the
+            // reconnection timer retries bound devices that are not live.
             if (await display.Connect(newDevicesList[selectedDeviceIndex].Id))
             {
                 // Adds connected device to memory
@@ -434,7 +435,7 @@ namespace Jalverel.Client_v1._0
             activeDevices activeDevice = new activeDevices(newDevicesList[selectedDeviceIndex].Name,
                 newDevicesList[selectedDeviceIndex].Id, 0, selectedMonitor, 0, true, serialNumber);
 
-            activeDevice.connected = true;
+            activeDevice.connected = connectedDevices.Contains(display);
 
             activeDevicesList.Add(activeDevice);
 
@@ -717,6 +718,8 @@ namespace Jalverel.Client_v1._0
                                 connectedDevices[j].stopReconnectionTimer();
                                 await connectedDevices[j].ClearBluetoothLEDeviceAsync();
                                 connectedDevices.Remove(connectedDevices[j]);
+                                // The next entry has moved into index j.
+                                j--;
                             }
                         }
                         activeDevicesList.Remove(activeDevicesList[i]);
@@ -961,6 +964,9 @@ namespace Jalverel.Client_v1._0
         {
             if (settings.getMinimizeToTray())
             {
+                // The tray icon is the way back, and is made here too when the setting was turned
+                // on since the start.
+                createNotificationIcon();
                 this.Hide();
             }
             else
@@ -972,8 +978,8 @@ namespace Jalverel.Client_v1._0
         }
 
         /// <summary>
-        /// When the window is maximized, its grid and border are sized to the window and the
-        /// rounded corners are removed.
+        /// The grid and border fill the window, maximized or restored. The rounded corners are
+        /// removed while maximized and come back on restore.
         /// </summary>
         private void btnMaximize_Click(object sender, RoutedEventArgs e)
         {
@@ -985,12 +991,12 @@ namespace Jalverel.Client_v1._0
             {
                 this.WindowState = WindowState.Maximized;
             }
-            windowGrid.Height = this.Height;
-            windowGrid.Width = this.Width;
+            windowGrid.Height = double.NaN;
+            windowGrid.Width = double.NaN;
 
-            windowBorder.Height = this.Height;
-            windowBorder.Width = this.Width;
-            windowBorder.CornerRadius = new CornerRadius(0, 0, 0, 0);
+            windowBorder.Height = double.NaN;
+            windowBorder.Width = double.NaN;
+            windowBorder.CornerRadius = WindowState == WindowState.Maximized ? new CornerRadius(0, 0, 0, 0) : new CornerRadius(10, 10, 10, 10);
         }
 
         private void btnMinimize_Click(object sender, RoutedEventArgs e)
@@ -1263,7 +1269,8 @@ namespace Jalverel.Client_v1._0
         private void backgroundWorkerDoWork(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
-            cleanConnectedDevicesList(worker, e);
+            // The list is changed on the UI thread, which also reads it on every tick.
+            Dispatcher.Invoke(() => cleanConnectedDevicesList(worker, e));
 
             // The WMI query runs here, off the UI thread, because ManagementObjectSearcher.Get can
             // block.
@@ -1361,11 +1368,13 @@ namespace Jalverel.Client_v1._0
                         }
                         else
                         {
+                            // A device that any manager holds is left to that manager, even one
+                            // the user disconnected.
                             for (int n = 0; n < connectedDevices.Count; n++)
                             {
                                 if (listDisconnected[i].Id == listPaired[j].Id &&
                                     listPaired[j].Id == activeDevicesList[k].deviceId &&
-                                    connectedDevices[n].getDeviceId() != activeDevicesList[k].deviceId)
+                                    !connectedDevices.Exists(device => device.getDeviceId() == activeDevicesList[k].deviceId))
                                 {
 
                                     Console.WriteLine("Disconnected and Bound Device Found - ID: " + activeDevicesList[k].deviceId);
@@ -1468,7 +1477,11 @@ namespace Jalverel.Client_v1._0
         /// </summary>
         private int checkNumberOfMonitors(BackgroundWorker worker, DoWorkEventArgs e)
         {
-            return this.searcher.Get().Count;
+            // The collection holds WMI resources until it is disposed.
+            using (ManagementObjectCollection monitors = this.searcher.Get())
+            {
+                return monitors.Count;
+            }
         }
 
         /// <summary>
@@ -1654,7 +1667,11 @@ namespace Jalverel.Client_v1._0
             this.ShowInTaskbar = false;
 
             
+            // Every minimize comes here: the last menu is disposed and the click handler is taken
+            // off first, so the handlers do not pile up.
+            notifyIcon.ContextMenuStrip?.Dispose();
             notifyIcon.ContextMenuStrip = notifyContextMenuStrip;
+            notifyIcon.Click -= NotifyIcon_Click;
             notifyIcon.Click += NotifyIcon_Click;
             
         }

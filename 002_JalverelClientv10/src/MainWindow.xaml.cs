@@ -168,7 +168,9 @@ namespace Jalverel.Client_v1._0
             // The 15-second period is a fallback: each tick re-reads connection state and retries
             // lost devices even when no disconnect event reaches this window.
             reconnectionTimer = new System.Timers.Timer(15 * 1000); // 15 second timer, safety net for reconnection
-            reconnectionTimer.Elapsed += reconnectionTimer_Tick;    // If timer fires, then connection was probably dropped, attempt to reconnect
+            // Elapsed comes on a thread-pool thread, so each tick is handed to the UI dispatcher, the
+            // one thread that uses the device lists.
+            reconnectionTimer.Elapsed += (timerSender, timerArgs) => Dispatcher.InvokeAsync(() => reconnectionTimer_Tick(timerSender, timerArgs));    // If timer fires, then connection was probably dropped, attempt to reconnect
             reconnectionTimer.AutoReset = true;
 
 
@@ -343,11 +345,11 @@ namespace Jalverel.Client_v1._0
             if (connectionSuccessful)
                 connectedDevices.Add(display);
 
-            // The device is saved and marked connected even when Connect returned false. In that
-            // case it is not added to connectedDevices, and the reconnection timer retries it
-            // later.
+            // The device is saved even when Connect returned false, and marked connected only when
+            // it did. Otherwise it is not added to connectedDevices, and the reconnection timer
+            // retries it later.
             activeDevices iD = new activeDevices(newDevicesList[selectedDeviceIndex].Name, newDevicesList[selectedDeviceIndex].Id, 0, selectedMonitor, 0,true);
-            iD.connected = true;
+            iD.connected = connectionSuccessful;
             activeDevicesList.Add(iD);
 
             LBActiveDisplaysMain.Items.Refresh(); // Refresh the active display panel, will now show newly connected display
@@ -597,9 +599,8 @@ namespace Jalverel.Client_v1._0
                 {
                     if (activeDevicesList[i].deviceId == deviceIdRemoval.deviceId)
                     {
-                        // Removing at j without stepping back means the entry shifted into index j
-                        // is skipped. A duplicate manager placed right after a match would survive
-                        // this pass.
+                        // After a removal j steps back, so the entry shifted into index j is checked
+                        // too, and a duplicate manager placed right after a match goes as well.
                         for (int j = 0; j < connectedDevices.Count; j++)
                         {
                             if (connectedDevices[j].getDeviceId() == deviceIdRemoval.deviceId)
@@ -608,6 +609,7 @@ namespace Jalverel.Client_v1._0
                                 connectedDevices[j].stopReconnectionTimer();
                                 await connectedDevices[j].ClearBluetoothLEDeviceAsync();
                                 connectedDevices.Remove(connectedDevices[j]);
+                                j--;
                             }
                         }
                         // Removing from the list while iterating is safe only because the method
@@ -792,8 +794,8 @@ namespace Jalverel.Client_v1._0
         {
             if (WindowState == WindowState.Minimized && settings.getMinimizeToTray() == true)
             {
-                // Each minimize calls createNotificationIcon again and adds another Click handler
-                // to the same icon, so one click can run NotifyIcon_Click several times.
+                // Each minimize calls createNotificationIcon again, which replaces the menu and the
+                // Click handler, so one click runs NotifyIcon_Click once.
                 createNotificationIcon();
 
             }
@@ -812,7 +814,9 @@ namespace Jalverel.Client_v1._0
             if (settings.getMinimizeToTray() == true)
             {
                 // Hiding keeps the timers and Bluetooth managers running in the background. Only
-                // the Exit button or Shutdown ends the app.
+                // the Exit button or Shutdown ends the app. The tray icon is the way back, and is
+                // made here too when the setting was turned on since the start.
+                createNotificationIcon();
                 Hide();
             }
             else Application.Current.Shutdown();
@@ -824,13 +828,13 @@ namespace Jalverel.Client_v1._0
                 this.WindowState = System.Windows.WindowState.Normal;
             else this.WindowState = System.Windows.WindowState.Maximized;
 
-            // The layout is sized from the window's Height and Width, which a maximize does not
-            // change, and the corner radius is set to 0 whichever state results.
-            windowGrid.Height = this.Height;
-            windowGrid.Width = this.Width;
-            windowBorder.Height = this.Height;
-            windowBorder.Width = this.Width;
-            windowBorder.CornerRadius = new CornerRadius(0);
+            // The layout fills the window, maximized or restored, and the corners are rounded only
+            // when restored.
+            windowGrid.Height = double.NaN;
+            windowGrid.Width = double.NaN;
+            windowBorder.Height = double.NaN;
+            windowBorder.Width = double.NaN;
+            windowBorder.CornerRadius = new CornerRadius(this.WindowState == System.Windows.WindowState.Maximized ? 0 : 15);
         }
 
         private void btnMinimize_Click(object sender, RoutedEventArgs e)
@@ -852,10 +856,10 @@ namespace Jalverel.Client_v1._0
         private void btnExitProgram_Click(object sender, RoutedEventArgs e)
         {
 
-            // The tray icon is disposed before closing so that no stale icon is left in the
-            // notification area.
+            // The tray icon is disposed before shutting down so that no stale icon is left in the
+            // notification area. Shutdown ends the app even while hidden animation windows remain.
             notifyIcon.Dispose();
-            this.Close();
+            Application.Current.Shutdown();
         }
 
 
@@ -1081,7 +1085,8 @@ namespace Jalverel.Client_v1._0
         {
             var worker = sender as BackgroundWorker;
 
-            cleanConnectedDevicesList(worker, e);
+            // The list is changed on the UI thread, which also reads it on every tick.
+            Dispatcher.Invoke(() => cleanConnectedDevicesList(worker, e));
             // This runs on a worker thread. The count is read in RunWorkerCompleted on the UI
             // thread, which is the only place that may touch the monitor buttons.
             numberOfMonitors = checkNumberOfMonitors(worker, e);
@@ -1120,7 +1125,11 @@ namespace Jalverel.Client_v1._0
         // Function that returns int of how many monitors are connected
         private int checkNumberOfMonitors(BackgroundWorker worker, DoWorkEventArgs e)
         {
-            return (searcher.Get().Count);
+            // The collection holds WMI resources until it is disposed.
+            using (ManagementObjectCollection monitors = searcher.Get())
+            {
+                return monitors.Count;
+            }
         }
 
 
@@ -1210,10 +1219,9 @@ namespace Jalverel.Client_v1._0
                         {
                             for(int l = 0; l < connectedDevices.Count; l++)
                             {         // Checks which devices have died
-                                // This test runs against each manager in turn, so with two or more
-                                // managers a device matches as soon as one manager has a different
-                                // id, even if another manager holds this device.
-                                if (listDisconnected[i].Id == listPaired[j].Id && listPaired[j].Id == activeDevicesList[k].deviceId && connectedDevices[l].getDeviceId() != activeDevicesList[k].deviceId)
+                                // A device that any manager holds is left to that manager, even one
+                                // the user disconnected.
+                                if (listDisconnected[i].Id == listPaired[j].Id && listPaired[j].Id == activeDevicesList[k].deviceId && !connectedDevices.Exists(device => device.getDeviceId() == activeDevicesList[k].deviceId))
                                 {
                                     Console.WriteLine("Disconnected and Bound Device Found - ID: " + activeDevicesList[k].deviceId);
                                     attemptReconnection = true;
@@ -1391,7 +1399,7 @@ namespace Jalverel.Client_v1._0
         private void createNotificationIcon()
         {
             var contextMenu1 = new WinForms.ContextMenuStrip();
-            contextMenu1.Items.Add("Exit");
+            contextMenu1.Items.Add("Exit", null, (menuSender, menuArgs) => btnExitProgram_Click(null, null));
 
             notifyIcon.BalloonTipText = "Running in background";
             notifyIcon.Icon = System.Drawing.SystemIcons.Application;
@@ -1400,10 +1408,13 @@ namespace Jalverel.Client_v1._0
             notifyIcon.ShowBalloonTip(3000);
             ShowInTaskbar = false;
 
+            // The last menu is disposed and the click handler taken off first, so they do not pile up.
+            notifyIcon.ContextMenuStrip?.Dispose();
             notifyIcon.ContextMenuStrip = contextMenu1;
 
 
 
+            notifyIcon.Click -= new EventHandler(NotifyIcon_Click);
             notifyIcon.Click += new EventHandler(NotifyIcon_Click);
         }
 
