@@ -256,7 +256,7 @@ namespace Jalverel.Client_v1._0
 
             activeDevicesList = DeviceSerialization.loadDevice();
 
-            EDIDWindowsMatcher matchSerial = new EDIDWindowsMatcher();
+            EDIDWindowsMatcher edidMatcher = new EDIDWindowsMatcher();
 
             // A serial number of "0" means the device has no serial to match. Otherwise the stored
             // monitor is replaced by the one EDID matching finds now. A null result keeps the
@@ -267,7 +267,7 @@ namespace Jalverel.Client_v1._0
                 {
                     if (activeDevicesList[i].serialNumber != "0")
                     {
-                        string monitor = matchSerial.matchSerialToDisplay(activeDevicesList[i].serialNumber);
+                        string monitor = edidMatcher.matchSerialToDisplay(activeDevicesList[i].serialNumber);
                         if(activeDevicesList[i].monitor != monitor && monitor != null)
                         {
                             activeDevicesList[i].monitor = monitor;
@@ -345,15 +345,15 @@ namespace Jalverel.Client_v1._0
                 Console.WriteLine(pairedDevices[i].Name);
                 if (pairedDevices[i].Name.Contains("Jalverel"))
                 {
-                    bool addDevice = false;
+                    bool foundActiveDevice = false;
                     for (int j = 0; j < activeDevicesList.Count; j++)
                     {
                         if (activeDevicesList[j].deviceId.Contains(pairedDevices[i].Id))
                         {
-                            addDevice = true;
+                            foundActiveDevice = true;
                         }
                     }
-                    if(!addDevice)
+                    if(!foundActiveDevice)
                     {
                         newDevicesList.Add(pairedDevices[i]);
                     }
@@ -411,10 +411,10 @@ namespace Jalverel.Client_v1._0
             }
 
 
-            EDIDWindowsMatcher getSerialNumber = new EDIDWindowsMatcher();
+            EDIDWindowsMatcher edidMatcher = new EDIDWindowsMatcher();
             // The display's EDID serial is stored with the binding. This lets the startup code and
             // checkDeviceBindings find the display again if its DISPLAYn number changes.
-            string serialNumber = getSerialNumber.matchDisplayToSerial(selectedMonitor);
+            string serialNumber = edidMatcher.matchDisplayToSerial(selectedMonitor);
 
             Console.WriteLine("serial number: " +  serialNumber);
 
@@ -447,7 +447,7 @@ namespace Jalverel.Client_v1._0
 
             TBBindWarning.Visibility = Visibility.Hidden;
 
-            NotificationManager notificationManager = new NotificationManager("Device Connected", "Display " + activeDevice.monitor + " is now managed");
+            new NotificationManager("Device Connected", "Display " + activeDevice.monitor + " is now managed");
 
             TBBindSelectionWarning.Visibility = Visibility.Hidden;
         }
@@ -587,10 +587,9 @@ namespace Jalverel.Client_v1._0
                 lblMainWarning.Visibility = Visibility.Hidden;
             }
 
-            double delayInterval = 550;
             App.launchAnimation(1, 0,selectedMonitor);
 
-            await Task.Delay(Convert.ToInt32(delayInterval));
+            await Task.Delay(550);
 
             // Landscape maps to 0° and plays the backward storyboard, returning the on-screen
             // button to 0°.
@@ -612,10 +611,9 @@ namespace Jalverel.Client_v1._0
                 lblMainWarning.Visibility = Visibility.Hidden;
             }
 
-            double delayInterval = 550;
             App.launchAnimation(0, 1, selectedMonitor);
             
-            await Task.Delay(Convert.ToInt32(delayInterval));
+            await Task.Delay(550);
             // Portrait maps to 270° clockwise and plays the forward storyboard, turning the button
             // to 90°.
             Display.Rotate(selectedMonitor, Display.Orientations.DEGREES_CW_270);
@@ -759,7 +757,7 @@ namespace Jalverel.Client_v1._0
                     await connectedDevices[i].Connect(connectedDevices[i].getDeviceId());
 
                     
-                    NotificationManager notificationManager = new NotificationManager("Device Reconnected", "Display " + deviceReconnect.monitor + " is now managed");
+                    new NotificationManager("Device Reconnected", "Display " + deviceReconnect.monitor + " is now managed");
                     break;
                 }
             }
@@ -771,14 +769,14 @@ namespace Jalverel.Client_v1._0
             // 0.1+0.2+...+1.3 = 9.1 after 13 passes. The 14th step of 1.4 would give 10.5, and
             // Slider coerces that to its Maximum of 10, which ends the loop. Going down, Minimum
             // clamps at 0 in the same way.
-            double sliderValue = .1;
+            double sliderStep = .1;
 
             if (sliderStartWithWindows.Value == 10)
             {
                 while (sliderStartWithWindows.Value != 0)
                 {
-                    this.sliderStartWithWindows.Value -= sliderValue;
-                    sliderValue += .1;
+                    this.sliderStartWithWindows.Value -= sliderStep;
+                    sliderStep += .1;
                     await Task.Delay(1);
                 }
                 this.btnStartWithWindows.Background = new SolidColorBrush(Color.FromRgb(45, 45, 48));
@@ -793,8 +791,8 @@ namespace Jalverel.Client_v1._0
             {
                 while (sliderStartWithWindows.Value != 10)
                 {
-                    this.sliderStartWithWindows.Value += sliderValue;
-                    sliderValue += .1;
+                    this.sliderStartWithWindows.Value += sliderStep;
+                    sliderStep += .1;
                     await Task.Delay(1);
                 }
                 this.btnStartWithWindows.Background = Brushes.DarkSlateBlue;
@@ -824,14 +822,14 @@ namespace Jalverel.Client_v1._0
 
         private async void btnNotifications_Click(object sender, RoutedEventArgs e)
         {
-            double sliderValue = .1;
+            double sliderStep = .1;
 
             if (this.sliderNotifications.Value == 10)
             {
                 while (sliderNotifications.Value != 0)
                 {
-                    this.sliderNotifications.Value -= sliderValue;
-                    sliderValue += .1;
+                    this.sliderNotifications.Value -= sliderStep;
+                    sliderStep += .1;
                     await Task.Delay(1);
                 }
                 this.btnNotifications.Background = new SolidColorBrush(Color.FromRgb(45, 45, 48));
@@ -844,8 +842,8 @@ namespace Jalverel.Client_v1._0
             {
                 while (sliderNotifications.Value != 10)
                 {
-                    this.sliderNotifications.Value += sliderValue;
-                    sliderValue += .1;
+                    this.sliderNotifications.Value += sliderStep;
+                    sliderStep += .1;
                     await Task.Delay(1);
                 }
                 this.btnNotifications.Background = Brushes.DarkSlateBlue;
@@ -858,14 +856,14 @@ namespace Jalverel.Client_v1._0
 
         private async void btnMinimizeToTray_Click(object sender, RoutedEventArgs e)
         {
-            double sliderValue = .1;
+            double sliderStep = .1;
 
             if (this.sliderMinimizeToTray.Value == 10)
             {
                 while (sliderMinimizeToTray.Value != 0)
                 {
-                    this.sliderMinimizeToTray.Value -= sliderValue;
-                    sliderValue += .1;
+                    this.sliderMinimizeToTray.Value -= sliderStep;
+                    sliderStep += .1;
                     await Task.Delay(1);
                 }
                 this.btnMinimizeToTray.Background = new SolidColorBrush(Color.FromRgb(45, 45, 48));
@@ -878,8 +876,8 @@ namespace Jalverel.Client_v1._0
             {
                 while (sliderMinimizeToTray.Value != 10)
                 {
-                    this.sliderMinimizeToTray.Value += sliderValue;
-                    sliderValue += .1;
+                    this.sliderMinimizeToTray.Value += sliderStep;
+                    sliderStep += .1;
                     await Task.Delay(1);
                 }
                 this.btnMinimizeToTray.Background = Brushes.DarkSlateBlue;
@@ -892,14 +890,14 @@ namespace Jalverel.Client_v1._0
 
         private async void btnAutoCheckUpdates_Click(object sender, RoutedEventArgs e)
         {
-            double sliderValue = .1;
+            double sliderStep = .1;
 
             if (this.sliderAutoCheckUpdate.Value == 10)
             {
                 while (sliderAutoCheckUpdate.Value != 0)
                 {
-                    this.sliderAutoCheckUpdate.Value -= sliderValue;
-                    sliderValue += .1;
+                    this.sliderAutoCheckUpdate.Value -= sliderStep;
+                    sliderStep += .1;
                     await Task.Delay(1);
                 }
                 this.btnAutoCheckUpdate.Background = new SolidColorBrush(Color.FromRgb(45, 45, 48));
@@ -912,8 +910,8 @@ namespace Jalverel.Client_v1._0
             {
                 while (sliderAutoCheckUpdate.Value != 10)
                 {
-                    this.sliderAutoCheckUpdate.Value += sliderValue;
-                    sliderValue += .1;
+                    this.sliderAutoCheckUpdate.Value += sliderStep;
+                    sliderStep += .1;
                     await Task.Delay(1);
                 }
                 this.btnAutoCheckUpdate.Background = Brushes.DarkSlateBlue;
@@ -1411,7 +1409,7 @@ namespace Jalverel.Client_v1._0
         /// </summary>
         private void checkDeviceBindings()
         {
-            EDIDWindowsMatcher getMonitorFromSerial = new EDIDWindowsMatcher();
+            EDIDWindowsMatcher edidMatcher = new EDIDWindowsMatcher();
             if (connectedDevices.Count != 0)
             {
                 for (int i = 0; i < connectedDevices.Count; i++)
@@ -1419,7 +1417,7 @@ namespace Jalverel.Client_v1._0
                     // "0" marks a device bound without an EDID serial.
                     if (connectedDevices[i].serialNumber != "0")
                     {
-                        string monitor = getMonitorFromSerial.matchSerialToDisplay(connectedDevices[i].serialNumber);
+                        string monitor = edidMatcher.matchSerialToDisplay(connectedDevices[i].serialNumber);
                         // A null result keeps the display, as at startup: a display that was not
                         // found does not erase the binding.
                         if (connectedDevices[i].displayNumber != monitor && monitor != null)
@@ -1511,8 +1509,7 @@ namespace Jalverel.Client_v1._0
 
             if (numberOfMonitors != this.numberOfMonitorsPrime)
             {
-                string monitorText = "Connected Displays: ";
-                lblConnectedDisplays.Content = monitorText + numberOfMonitors.ToString();
+                lblConnectedDisplays.Content = "Connected Displays: " + numberOfMonitors.ToString();
             }
             
 
@@ -1593,33 +1590,27 @@ namespace Jalverel.Client_v1._0
         {
             if(direction == "FW" && monitor == @"\\.\DISPLAY1")
             {
-                Storyboard sb = ((Storyboard)this.Resources["btnMonitor1AnimationFW"]);
-                sb.Begin();
+                ((Storyboard)this.Resources["btnMonitor1AnimationFW"]).Begin();
             }
             else if (direction == "BW" && monitor == @"\\.\DISPLAY1")
             {
-                Storyboard sb = ((Storyboard)this.Resources["btnMonitor1AnimationBW"]);
-                sb.Begin();
+                ((Storyboard)this.Resources["btnMonitor1AnimationBW"]).Begin();
             }
             else if (direction == "FW" && monitor == @"\\.\DISPLAY2")
             {
-                Storyboard sb = ((Storyboard)this.Resources["btnMonitor2AnimationFW"]);
-                sb.Begin();
+                ((Storyboard)this.Resources["btnMonitor2AnimationFW"]).Begin();
             }
             else if (direction == "BW" && monitor == @"\\.\DISPLAY2")
             {
-                Storyboard sb = ((Storyboard)this.Resources["btnMonitor2AnimationBW"]);
-                sb.Begin();
+                ((Storyboard)this.Resources["btnMonitor2AnimationBW"]).Begin();
             }
             else if (direction == "FW" && monitor == @"\\.\DISPLAY3")
             {
-                Storyboard sb = ((Storyboard)this.Resources["btnMonitor3AnimationFW"]);
-                sb.Begin();
+                ((Storyboard)this.Resources["btnMonitor3AnimationFW"]).Begin();
             }
             else if (direction == "BW" && monitor == @"\\.\DISPLAY3")
             {
-                Storyboard sb = ((Storyboard)this.Resources["btnMonitor3AnimationBW"]);
-                sb.Begin();
+                ((Storyboard)this.Resources["btnMonitor3AnimationBW"]).Begin();
             }
 
 
@@ -1689,14 +1680,12 @@ namespace Jalverel.Client_v1._0
         {
             List<DisplayIdentificationWindow> identifiers = new List<DisplayIdentificationWindow>();
             char[] delimiters = { '\\', '.' };
-            int i = 0;
 
             foreach (var screen in System.Windows.Forms.Screen.AllScreens)
             {
                 DisplayIdentificationWindow window = new DisplayIdentificationWindow(screen.DeviceName.TrimStart(delimiters), screen);
                 window.Show();
                 identifiers.Add(window);
-                i++;
 
             }
 

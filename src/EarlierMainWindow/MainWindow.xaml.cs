@@ -359,7 +359,7 @@ namespace Jalverel.Client_v1._0
             TBBindWarning.Visibility = Visibility.Collapsed;
 
             // Create Windows Notification
-            var notification = new NotificationManager("Device Connected", "Display " + iD.monitor.ToString() + " is now managed");
+            new NotificationManager("Device Connected", "Display " + iD.monitor.ToString() + " is now managed");
 
             TBBindSelectionWarning.Visibility = Visibility.Collapsed;
             return;
@@ -645,7 +645,7 @@ namespace Jalverel.Client_v1._0
                     await connectedDevices[i].Connect(connectedDevices[i].getDeviceId());
 
                     // Create Windows Notification
-                    var notification = new NotificationManager("Device Reconnected", "Display " + deviceReconnect.monitor.ToString() + " is now managed");
+                    new NotificationManager("Device Reconnected", "Display " + deviceReconnect.monitor.ToString() + " is now managed");
 
                     return;
                 }
@@ -654,7 +654,7 @@ namespace Jalverel.Client_v1._0
 
         private async void btnStartWithWindows_Click(object sender, RoutedEventArgs e)
         {
-            double sliderValue = 0.1;
+            double sliderStep = 0.1;
 
             // The slider runs from 0 to 10 and acts as a two-state switch: 10 means on, and
             // anything else, including a half-finished animation, counts as off.
@@ -665,8 +665,8 @@ namespace Jalverel.Client_v1._0
                 // Slider clamping Value to its Minimum once a step overshoots.
                 while (sliderStartWithWindows.Value != 0)
                 {
-                    sliderStartWithWindows.Value -= sliderValue;
-                    sliderValue += 0.1;
+                    sliderStartWithWindows.Value -= sliderStep;
+                    sliderStep += 0.1;
                     await Task.Delay(1);
                 }
                 btnStartWithWindows.Background = new SolidColorBrush(Color.FromRgb(45, 45, 48));
@@ -684,8 +684,8 @@ namespace Jalverel.Client_v1._0
                 // equal it exactly.
                 while (sliderStartWithWindows.Value != 10)
                 {
-                    sliderStartWithWindows.Value = sliderStartWithWindows.Value + sliderValue;
-                    sliderValue += 0.1;
+                    sliderStartWithWindows.Value = sliderStartWithWindows.Value + sliderStep;
+                    sliderStep += 0.1;
                     await Task.Delay(1);
                 }
                 btnStartWithWindows.Background = Brushes.DarkSlateBlue;
@@ -716,14 +716,14 @@ namespace Jalverel.Client_v1._0
 
         private async void btnNotifications_Click(object sender, RoutedEventArgs e)
         {
-            double sliderValue = 0.1;
+            double sliderStep = 0.1;
 
             if (sliderNotifications.Value == 10)
             {
                 while (sliderNotifications.Value != 0)
                 {
-                    sliderNotifications.Value -= sliderValue;
-                    sliderValue += 0.1;
+                    sliderNotifications.Value -= sliderStep;
+                    sliderStep += 0.1;
                     await Task.Delay(1);
                 }
                 btnNotifications.Background = new SolidColorBrush(Color.FromRgb(45, 45, 48));
@@ -736,8 +736,8 @@ namespace Jalverel.Client_v1._0
             {
                 while (sliderNotifications.Value != 10)
                 {
-                    sliderNotifications.Value = sliderNotifications.Value + sliderValue;
-                    sliderValue += 0.1;
+                    sliderNotifications.Value = sliderNotifications.Value + sliderStep;
+                    sliderStep += 0.1;
                     await Task.Delay(1);
                 }
                 btnNotifications.Background = Brushes.DarkSlateBlue;
@@ -751,14 +751,14 @@ namespace Jalverel.Client_v1._0
 
         private async void btnMinimizeToTray_Click(object sender, RoutedEventArgs e)
         {
-            double sliderValue = 0.1;
+            double sliderStep = 0.1;
 
             if (sliderMinimizeToTray.Value == 10)
             {
                 while (sliderMinimizeToTray.Value != 0)
                 {
-                    sliderMinimizeToTray.Value -= sliderValue;
-                    sliderValue += 0.1;
+                    sliderMinimizeToTray.Value -= sliderStep;
+                    sliderStep += 0.1;
                     await Task.Delay(1);
                 }
                 btnMinimizeToTray.Background = new SolidColorBrush(Color.FromRgb(45, 45, 48));
@@ -771,8 +771,8 @@ namespace Jalverel.Client_v1._0
             {
                 while (sliderMinimizeToTray.Value != 10)
                 {
-                    sliderMinimizeToTray.Value = sliderMinimizeToTray.Value + sliderValue;
-                    sliderValue += 0.1;
+                    sliderMinimizeToTray.Value = sliderMinimizeToTray.Value + sliderStep;
+                    sliderStep += 0.1;
                     await Task.Delay(1);
                 }
                 btnMinimizeToTray.Background = Brushes.DarkSlateBlue;
@@ -1163,8 +1163,7 @@ namespace Jalverel.Client_v1._0
 
             if (numberOfMonitors != numberOfMonitorsPrime)
             {
-                string text = "Connected Displays: ";
-                lblConnectedDisplays.Content = text + numberOfMonitors;
+                lblConnectedDisplays.Content = "Connected Displays: " + numberOfMonitors;
             }
 
             numberOfMonitorsPrime = numberOfMonitors;
