@@ -98,7 +98,7 @@ namespace Jalverel.Client_v1._0
             // initialConnect and the reconnection timer clear such a device again.
             if (selectedCharacteristicOrientation != null)
             {
-                var connectionStatus = await selectedCharacteristicOrientation.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.None);
+                await selectedCharacteristicOrientation.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.None);
             }
 
             // While this object holds the device the link stays up, so no disconnect report would
@@ -157,12 +157,10 @@ namespace Jalverel.Client_v1._0
                 if (result != null && result.Status == GattCommunicationStatus.Success)
                 {
                     var services = result.Services;
-                    var serviceList = new List<string>();
 
                     System.Console.WriteLine("Found " + services.Count + " Services");
                     foreach (GattDeviceService s in services)
                     {
-                        serviceList.Add(DisplayHelpers.GetServiceName(s));
                         System.Console.WriteLine(DisplayHelpers.GetServiceName(s));
 
                         // The device is recognised only by this custom service UUID; every other
@@ -226,12 +224,10 @@ namespace Jalverel.Client_v1._0
                 if (result.Status == GattCommunicationStatus.Success)
                 {
                     var services = result.Services;
-                    var serviceList = new List<string>();
 
                     System.Console.WriteLine("Found " + services.Count + " Services");
                     foreach (GattDeviceService s in services)
                     {
-                        serviceList.Add(DisplayHelpers.GetServiceName(s));
                         System.Console.WriteLine(DisplayHelpers.GetServiceName(s));
 
                         if (DisplayHelpers.GetServiceName(s) == "00001523-1212-efde-1523-785feabcd123")
@@ -312,11 +308,8 @@ namespace Jalverel.Client_v1._0
 
             }
 
-            List<string> characteristicList = new List<string>();
-
             foreach (GattCharacteristic c in characteristics)
             {
-                characteristicList.Add(DisplayHelpers.GetCharacteristicName(c));
                 System.Console.WriteLine(DisplayHelpers.GetCharacteristicName(c));
                 // Orientation and battery are told apart by their custom UUIDs. Each one is read
                 // once before subscribing, so there is a starting value.
@@ -710,8 +703,7 @@ namespace Jalverel.Client_v1._0
             byte[] data;
             CryptographicBuffer.CopyToByteArray(buffer, out data);
             // For example, a payload byte 0x03 becomes the string "3".
-            String formattedResult = data[0].ToString();
-            return formattedResult;
+            return data[0].ToString();
         }
 
 
@@ -778,9 +770,9 @@ namespace Jalverel.Client_v1._0
         /// 180° and "3" becomes 90° clockwise. Any other code rotates nothing but still updates the
         /// UI state below.
         /// </summary>
-        private async void displayFlip(String degrees)
+        private async void displayFlip(String position)
         {
-            if (degrees == "0")
+            if (position == "0")
             {
 
                 // Invoke is synchronous: the animation starts on the UI thread before the delay,
@@ -791,7 +783,7 @@ namespace Jalverel.Client_v1._0
                     // integer here, which is why a failed read keeps the last position.
                     if (settings.getAnimationType() != 0 && runAnimation)
                     {
-                        App.launchAnimation(int.Parse(oldValue), int.Parse(degrees), displayNumber);
+                        App.launchAnimation(int.Parse(oldValue), int.Parse(position), displayNumber);
                     }
 
                 });
@@ -800,13 +792,13 @@ namespace Jalverel.Client_v1._0
 
                 Display.Rotate(displayNumber, Display.Orientations.DEGREES_CW_0);
             }
-            else if (degrees == "1")
+            else if (position == "1")
             {
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
                     if (settings.getAnimationType() != 0 && runAnimation)
                     {
-                        App.launchAnimation(int.Parse(oldValue), int.Parse(degrees), displayNumber);
+                        App.launchAnimation(int.Parse(oldValue), int.Parse(position), displayNumber);
                     }
 
                 });
@@ -816,13 +808,13 @@ namespace Jalverel.Client_v1._0
                 Display.Rotate(displayNumber, Display.Orientations.DEGREES_CW_270);
 
             }
-            else if (degrees == "2")
+            else if (position == "2")
             {
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
                     if (settings.getAnimationType() != 0 && runAnimation)
                     {
-                        App.launchAnimation(int.Parse(oldValue), int.Parse(degrees), displayNumber);
+                        App.launchAnimation(int.Parse(oldValue), int.Parse(position), displayNumber);
                     }
 
                 });
@@ -831,13 +823,13 @@ namespace Jalverel.Client_v1._0
 
                 Display.Rotate(displayNumber, Display.Orientations.DEGREES_CW_180);
             }
-            else if (degrees == "3")
+            else if (position == "3")
             {
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
                     if (settings.getAnimationType() != 0 && runAnimation)
                     {
-                        App.launchAnimation(int.Parse(oldValue), int.Parse(degrees), displayNumber);
+                        App.launchAnimation(int.Parse(oldValue), int.Parse(position), displayNumber);
                     }
 
                 });
@@ -847,7 +839,7 @@ namespace Jalverel.Client_v1._0
                 Display.Rotate(displayNumber, Display.Orientations.DEGREES_CW_90);
             }
 
-            MainWindow.setActiveDevicesListMonitorPosition(degrees, displayNumber);
+            MainWindow.setActiveDevicesListMonitorPosition(position, displayNumber);
             // The display name ends in its 1-based number, so DISPLAY1 sets index 0, as
             // syncMonitorAnimations reads it; a name past DISPLAY3 would index past the array and
             // throw.
@@ -899,15 +891,7 @@ namespace Jalverel.Client_v1._0
 
         public String getDeviceId()
         {
-            try
-            {
-                return deviceID;
-            }
-            catch (Exception ex) {
-
-                return null;
-            
-            }
+            return deviceID;
         }
 
         public bool getErrorFlag()

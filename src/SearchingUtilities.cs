@@ -75,16 +75,13 @@ namespace Jalverel.Client_v1._0
                             {
                                 MainWindow.connectedDevices.Add(deviceManager);
                                 new NotificationManager("Device Connected", "Display " + deviceManager.getDisplayNumber().ToString() + " is now managed");
-                                deviceManager = null;
                             }
                             else
                             {
 
                                 //clear any connection, could be error in paired status
                                 await deviceManager.ClearBluetoothLEDeviceAsync();
-                                deviceManager = null;
                             }
-                            deviceManager = null;
 
                         }
                     }
