@@ -25,36 +25,36 @@ namespace Jalverel.Client_v1._0
 
             // Device pixels over WPF units gives the primary screen's scale. For example, 1920 px
             // / 1280 = 1.5 at 150%.
-            double ratio = Screen.PrimaryScreen.WorkingArea.Width / SystemParameters.PrimaryScreenWidth;
-            double ratio2 = Screen.PrimaryScreen.WorkingArea.Height / SystemParameters.PrimaryScreenHeight;
+            double widthScale = Screen.PrimaryScreen.WorkingArea.Width / SystemParameters.PrimaryScreenWidth;
+            double heightScale = Screen.PrimaryScreen.WorkingArea.Height / SystemParameters.PrimaryScreenHeight;
 
             // Taking the larger ratio keeps a side shortened by the taskbar from lowering the
             // scale.
-            double ratio3 = Math.Max(ratio, ratio2);
+            double scale = Math.Max(widthScale, heightScale);
 
-            Console.WriteLine(ratio3.ToString() + " ratio-----------");
+            Console.WriteLine(scale.ToString() + " ratio-----------");
 
             if (monitor >= 0 && monitor < screen.Count)
             {
                 // The window indexes the screens as it is made, so it is made only for a screen
                 // that exists.
-                RotationAnimationController m_win = new RotationAnimationController(monitor, oldOrientation, newOrientation);
+                RotationAnimationController animationWindow = new RotationAnimationController(monitor, oldOrientation, newOrientation);
                 for (int i = 0; i < screen.Count; i++)
                 {
                     if (screen[i].Primary)
                     {
-                        Current.MainWindow = m_win;
+                        Current.MainWindow = animationWindow;
                     }
                 }
 
                 // Screen bounds are in device pixels, and dividing by the scale turns them into
                 // WPF units.
-                m_win.Left = screen[monitor].WorkingArea.Left / ratio3;
-                m_win.Top = screen[monitor].WorkingArea.Top / ratio3;
-                m_win.Width = screen[monitor].WorkingArea.Width / ratio3;
-                m_win.Height = screen[monitor].WorkingArea.Height / ratio3;
-                m_win.Show();
-                m_win.WindowState = WindowState.Maximized;
+                animationWindow.Left = screen[monitor].WorkingArea.Left / scale;
+                animationWindow.Top = screen[monitor].WorkingArea.Top / scale;
+                animationWindow.Width = screen[monitor].WorkingArea.Width / scale;
+                animationWindow.Height = screen[monitor].WorkingArea.Height / scale;
+                animationWindow.Show();
+                animationWindow.WindowState = WindowState.Maximized;
             }
             else
             {

@@ -165,11 +165,10 @@ namespace Jalverel.Client_v1._0
 
             rotationImage.Source = image;
 
-            System.Windows.Point _center = new System.Windows.Point(0.5, 0.5);
             // The RotateTransform must exist for the storyboard's Angle path to resolve; origin
             // (0.5, 0.5) turns the image about its centre.
             rotationImage.RenderTransform = new RotateTransform();
-            rotationImage.RenderTransformOrigin = _center;
+            rotationImage.RenderTransformOrigin = new System.Windows.Point(0.5, 0.5);
 
             //animation rotation
             Storyboard rotateStoryboard = new Storyboard();
@@ -187,8 +186,7 @@ namespace Jalverel.Client_v1._0
             // The key is fixed, so a second Add on the same window would throw; each window runs
             // this only once.
             this.Resources.Add("rotateAnimation", rotateStoryboard);
-            Storyboard storyboard =  (Storyboard) this.Resources["rotateAnimation"];
-            storyboard.Begin();
+            rotateStoryboard.Begin();
 
             closeTimer.Start();
 
@@ -210,8 +208,7 @@ namespace Jalverel.Client_v1._0
                 captureBitmap = new Bitmap(currentResolution.height, currentResolution.width);
             }
 
-            System.Drawing.Rectangle captureRectangle;
-            captureRectangle = new System.Drawing.Rectangle();
+            System.Drawing.Rectangle captureRectangle = new System.Drawing.Rectangle();
 
             // An out-of-range index leaves an empty rectangle, so nothing is copied.
             if (monitor < System.Windows.Forms.Screen.AllScreens.Length)
