@@ -11,10 +11,10 @@ namespace Jalverel.Client_v1._0
         #endregion
 
         #region Constructor
-        public NewDevicesListDisplay(string DeviceName, string Device) 
+        public NewDevicesListDisplay(string DeviceName, string DeviceId) 
         {
             deviceName = DeviceName;
-            deviceId = Device;
+            deviceId = DeviceId;
         }
 
         public override string ToString()

@@ -19,11 +19,11 @@ namespace Jalverel.Client_v1._0 {
         #endregion
 
         #region Constructor
-        public activeDevices(string DeviceName, string Device, int MonitorPostion, string Monitor, int BatteryLevel, bool Connected, string SerialNumber) 
+        public activeDevices(string DeviceName, string DeviceId, int MonitorPosition, string Monitor, int BatteryLevel, bool Connected, string SerialNumber) 
         {
             deviceName = DeviceName;
-            deviceId = Device;
-            monitorPosition = MonitorPostion;
+            deviceId = DeviceId;
+            monitorPosition = MonitorPosition;
             monitor = Monitor;
             batteryLevel = BatteryLevel;
             connected = Connected;
