@@ -26,7 +26,7 @@ namespace Jalverel.Client_v1._0
     public partial class MainWindow : Window
     {
         private List<DeviceInformation> newDevicesList = new List<DeviceInformation>();
-        private int selectedDeviceIndex = new int();
+        private int selectedDeviceIndex = 0;
         private uint selectedMonitor;
         private DispatcherTimer dispatcherTimer;
 
@@ -293,15 +293,15 @@ namespace Jalverel.Client_v1._0
                 }
             }
 
-            List<NewDevicesListDisplay> tempList = new List<NewDevicesListDisplay>();
+            List<NewDevicesListDisplay> newDevicesListDisplay = new List<NewDevicesListDisplay>();
             for (int i = 0; i < newDevicesList.Count; i++)
             {
                 // The last 17 characters of the id are shown. That length fits a colon-separated
                 // Bluetooth address such as "aa:bb:cc:dd:ee:ff". Ids shorter than 17 characters
                 // make Substring throw.
-                tempList.Add(new NewDevicesListDisplay(newDevicesList[i].Name, newDevicesList[i].Id.Substring(newDevicesList[i].Id.Length - 17)));
+                newDevicesListDisplay.Add(new NewDevicesListDisplay(newDevicesList[i].Name, newDevicesList[i].Id.Substring(newDevicesList[i].Id.Length - 17)));
             }
-            LBNewDevices.ItemsSource = tempList;
+            LBNewDevices.ItemsSource = newDevicesListDisplay;
         }
 
         private async void btnConnectND_Clicked(object sender, RoutedEventArgs e)
@@ -348,9 +348,9 @@ namespace Jalverel.Client_v1._0
             // The device is saved even when Connect returned false, and marked connected only when
             // it did. Otherwise it is not added to connectedDevices, and the reconnection timer
             // retries it later.
-            activeDevices iD = new activeDevices(newDevicesList[selectedDeviceIndex].Name, newDevicesList[selectedDeviceIndex].Id, 0, selectedMonitor, 0,true);
-            iD.connected = connectionSuccessful;
-            activeDevicesList.Add(iD);
+            activeDevices activeDevice = new activeDevices(newDevicesList[selectedDeviceIndex].Name, newDevicesList[selectedDeviceIndex].Id, 0, selectedMonitor, 0,true);
+            activeDevice.connected = connectionSuccessful;
+            activeDevicesList.Add(activeDevice);
 
             LBActiveDisplaysMain.Items.Refresh(); // Refresh the active display panel, will now show newly connected display
             // The whole list is written back on every change, so the saved file always mirrors
@@ -359,7 +359,7 @@ namespace Jalverel.Client_v1._0
             TBBindWarning.Visibility = Visibility.Collapsed;
 
             // Create Windows Notification
-            new NotificationManager("Device Connected", "Display " + iD.monitor.ToString() + " is now managed");
+            new NotificationManager("Device Connected", "Display " + activeDevice.monitor.ToString() + " is now managed");
 
             TBBindSelectionWarning.Visibility = Visibility.Collapsed;
             return;
@@ -1267,12 +1267,10 @@ namespace Jalverel.Client_v1._0
                 Console.WriteLine("Firing Connection Timer");
                 // Connected devices are fetched but never read by checkDeviceConnections. Only the
                 // disconnected and paired lists take part in the match.
-                DeviceInformationCollection tempListConnected = await DeviceInformation.FindAllAsync(BluetoothLEDevice.GetDeviceSelectorFromConnectionStatus(BluetoothConnectionStatus.Connected)); //All devices connected to device, bluetooth connection
-                DeviceInformationCollection tempListDisconnected = await DeviceInformation.FindAllAsync(BluetoothLEDevice.GetDeviceSelectorFromConnectionStatus(BluetoothConnectionStatus.Disconnected)); // All devices that are paired but not connected
-                DeviceInformationCollection tempListPaired = await DeviceInformation.FindAllAsync(BluetoothLEDevice.GetDeviceSelectorFromPairingState(true)); // All devices that are paired, either connected or not
-                await checkDeviceConnections(tempListConnected, tempListDisconnected, tempListPaired);
-                tempListConnected = null;
-                tempListDisconnected = null;
+                DeviceInformationCollection listConnected = await DeviceInformation.FindAllAsync(BluetoothLEDevice.GetDeviceSelectorFromConnectionStatus(BluetoothConnectionStatus.Connected)); //All devices connected to device, bluetooth connection
+                DeviceInformationCollection listDisconnected = await DeviceInformation.FindAllAsync(BluetoothLEDevice.GetDeviceSelectorFromConnectionStatus(BluetoothConnectionStatus.Disconnected)); // All devices that are paired but not connected
+                DeviceInformationCollection listPaired = await DeviceInformation.FindAllAsync(BluetoothLEDevice.GetDeviceSelectorFromPairingState(true)); // All devices that are paired, either connected or not
+                await checkDeviceConnections(listConnected, listDisconnected, listPaired);
 
             }
 
