@@ -39,17 +39,11 @@ namespace Jalverel.Client_v1._0
             try 
             {
                 //General Settings
-                bool startWithWindowsBackup = this.startWithWindows;
-                int animationTypeBackup = this.animationType;
-                bool notificationsBackup = this.notifications;
-                bool minimizeToSystemTray = this.minimizeToSystemTray;
-                bool autoCheckUpdatesBackup = this.autoCheckUpdates;
-
-                serializer("\\StartWithWindows.dat", ref startWithWindowsBackup);
-                serializer("\\AnimationType.dat", ref animationTypeBackup);
-                serializer("\\Notifications.dat", ref notificationsBackup);
+                serializer("\\StartWithWindows.dat", ref startWithWindows);
+                serializer("\\AnimationType.dat", ref animationType);
+                serializer("\\Notifications.dat", ref notifications);
                 serializer("\\MinimizeToTray.dat", ref minimizeToSystemTray);
-                serializer("\\AutoCheckUpdates.dat", ref autoCheckUpdatesBackup);
+                serializer("\\AutoCheckUpdates.dat", ref autoCheckUpdates);
             }
             catch (Exception) { }
         }
