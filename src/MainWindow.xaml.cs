@@ -418,15 +418,15 @@ namespace Jalverel.Client_v1._0
 
             Console.WriteLine("serial number: " +  serialNumber);
 
-            DeviceManager display = new DeviceManager(selectedMonitor, newDevicesList[selectedDeviceIndex].Id, serialNumber);
+            DeviceManager deviceManager = new DeviceManager(selectedMonitor, newDevicesList[selectedDeviceIndex].Id, serialNumber);
 
             // Only a successful Connect adds the manager to connectedDevices. The binding below is
             // recorded and saved either way, shown as connected only with a live manager, and the
             // reconnection timer retries bound devices that are not live.
-            if (await display.Connect(newDevicesList[selectedDeviceIndex].Id))
+            if (await deviceManager.Connect(newDevicesList[selectedDeviceIndex].Id))
             {
                 // Adds connected device to memory
-                connectedDevices.Add(display);
+                connectedDevices.Add(deviceManager);
 
                 
             }
@@ -435,7 +435,7 @@ namespace Jalverel.Client_v1._0
             activeDevices activeDevice = new activeDevices(newDevicesList[selectedDeviceIndex].Name,
                 newDevicesList[selectedDeviceIndex].Id, 0, selectedMonitor, 0, true, serialNumber);
 
-            activeDevice.connected = connectedDevices.Contains(display);
+            activeDevice.connected = connectedDevices.Contains(deviceManager);
 
             activeDevicesList.Add(activeDevice);
 
@@ -702,15 +702,15 @@ namespace Jalverel.Client_v1._0
             // Needed in case a device is not currently connected
             if (LBActiveDisplaysMain_DeviceTab.SelectedItem != null)
             {
-                activeDevices deviceIdRemoval = (activeDevices)LBActiveDisplaysMain_DeviceTab.SelectedItem;
+                activeDevices deviceRemoval = (activeDevices)LBActiveDisplaysMain_DeviceTab.SelectedItem;
 
                 for (int i = 0; i < activeDevicesList.Count; i++)
                 {
-                    if (activeDevicesList[i].deviceId == deviceIdRemoval.deviceId)
+                    if (activeDevicesList[i].deviceId == deviceRemoval.deviceId)
                     {
                         for(int j = 0; j < connectedDevices.Count; j++)
                         {
-                            if (connectedDevices[j].getDeviceId() == deviceIdRemoval.deviceId)
+                            if (connectedDevices[j].getDeviceId() == deviceRemoval.deviceId)
                             {
                                 connectedDevices[j].RemoveValueChangedHandlerConnection();
                                 connectedDevices[j].stopReconnectionTimer();
@@ -1676,7 +1676,7 @@ namespace Jalverel.Client_v1._0
         /// TrimStart removes leading '\' and '.' characters, so "\\.\DISPLAY2" becomes "DISPLAY2".
         /// Each label window closes after 5 seconds.
         /// </summary>
-        private async void btnIdentifyDisplay(object sender, RoutedEventArgs e)
+        private async void btnIdentify_Click(object sender, RoutedEventArgs e)
         {
             List<DisplayIdentificationWindow> identifiers = new List<DisplayIdentificationWindow>();
             char[] delimiters = { '\\', '.' };

@@ -340,10 +340,10 @@ namespace Jalverel.Client_v1._0
 
             // selectedDeviceIndex is set only by LBNewDevices_SelectionChanged. It starts at 0 and
             // keeps its old value if the list was re-searched since the last selection.
-            DeviceManager display = new DeviceManager(selectedMonitor, newDevicesList[selectedDeviceIndex].Id);
-            bool connectionSuccessful = await (display.Connect(newDevicesList[selectedDeviceIndex].Id));
+            DeviceManager deviceManager = new DeviceManager(selectedMonitor, newDevicesList[selectedDeviceIndex].Id);
+            bool connectionSuccessful = await (deviceManager.Connect(newDevicesList[selectedDeviceIndex].Id));
             if (connectionSuccessful)
-                connectedDevices.Add(display);
+                connectedDevices.Add(deviceManager);
 
             // The device is saved even when Connect returned false, and marked connected only when
             // it did. Otherwise it is not added to connectedDevices, and the reconnection timer
@@ -593,17 +593,17 @@ namespace Jalverel.Client_v1._0
 
             if (LBActiveDisplaysMain_DeviceTab.SelectedItem != null)
             {
-                activeDevices deviceIdRemoval = (activeDevices)LBActiveDisplaysMain_DeviceTab.SelectedItem;
+                activeDevices deviceRemoval = (activeDevices)LBActiveDisplaysMain_DeviceTab.SelectedItem;
 
                 for (int i = 0; i < activeDevicesList.Count; i++)
                 {
-                    if (activeDevicesList[i].deviceId == deviceIdRemoval.deviceId)
+                    if (activeDevicesList[i].deviceId == deviceRemoval.deviceId)
                     {
                         // After a removal j steps back, so the entry shifted into index j is checked
                         // too, and a duplicate manager placed right after a match goes as well.
                         for (int j = 0; j < connectedDevices.Count; j++)
                         {
-                            if (connectedDevices[j].getDeviceId() == deviceIdRemoval.deviceId)
+                            if (connectedDevices[j].getDeviceId() == deviceRemoval.deviceId)
                             {
                                 connectedDevices[j].RemoveValueChangedHandlerConnection();
                                 connectedDevices[j].stopReconnectionTimer();
